@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Linq;
+
+namespace CrossLangDevStudio
+{
+    public static class CrossLangFileExtensions
+    {
+        /// <summary>
+        /// Seekable streams jump ahead without any check against the length. Others read and
+        /// discard data, stopping early at end of stream.
+        /// </summary>
+        public static void Skip(this Stream strm, long bytes)
+        {
+            byte[] skipData = new byte[1024];
+
+            if (strm.CanSeek)
+            {
+                strm.Position += bytes;
+                return;
+            }
+
+            do
+            {
+                // A negative byte count also makes this loop exit on its first pass.
+                int read = strm.Read(skipData, 0, (int)Math.Min(bytes, skipData.Length));
+                if (read == 0)
+                    return;
+
+                bytes -= read;
+            } while (bytes != 0);
+        }
+    }
+}
