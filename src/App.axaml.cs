@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Data.Core.Plugins;
 using Avalonia.Markup.Xaml;
 using CrossLangDevStudio.ViewModels;
 using CrossLangDevStudio.Views;
@@ -24,9 +23,6 @@ namespace CrossLangDevStudio
         {
             if (this.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             {
-                // Runs before the window and its view model are created, so no binding ever sees
-                // the data-annotation validator.
-                this.DisableAvaloniaDataAnnotationValidation();
                 desktop.MainWindow = new MainWindow()
                 {
                     DataContext = new MainWindowViewModel(desktop.Args ?? Array.Empty<string>())
@@ -34,19 +30,6 @@ namespace CrossLangDevStudio
             }
 
             base.OnFrameworkInitializationCompleted();
-        }
-
-        private void DisableAvaloniaDataAnnotationValidation()
-        {
-            // Copied to an array first, because removing from the collection while enumerating it
-            // would invalidate the enumeration.
-            DataAnnotationsValidationPlugin[] pluginsToRemove = BindingPlugins.DataValidators
-                .OfType<DataAnnotationsValidationPlugin>().ToArray();
-
-            foreach (DataAnnotationsValidationPlugin plugin in pluginsToRemove)
-            {
-                BindingPlugins.DataValidators.Remove(plugin);
-            }
         }
     }
 }

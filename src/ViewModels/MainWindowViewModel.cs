@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Platform.Storage;
 using AvaloniaEdit.Document;
 using AvaloniaEdit.Folding;
-using AvaloniaEdit.Indentation.CStyle;
 using AvaloniaEdit.Search;
 using AvaloniaEdit.Highlighting;
 using AvaloniaEdit.Indentation;

@@ -28,6 +28,11 @@ public partial class MainWindow : Window
         }
     }
 
+    /// <summary>
+    /// File > Exit closes the window, so the unsaved-work prompt in Closing still runs.
+    /// </summary>
+    private void Exit_Click(object? sender, RoutedEventArgs e) => Close();
+
     public MainWindow()
     {
         InitializeComponent();

@@ -7,7 +7,7 @@ namespace CrossLangDevStudio.Views;
 public partial class WelcomeView : UserControl
 {
     /// <summary>
-    /// Code-behind for the start page; its bindings resolve against MainWindowViewModel.
+    /// Code-behind for the start page; its bindings resolve against WelcomeViewModel.
     /// </summary>
     public WelcomeView()
     {

@@ -1,0 +1,138 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using CrossLangDevStudio.ViewModels;
+using CrossLangDevStudio.Views;
+using Newtonsoft.Json.Linq;
+using Tabalonia.Controls;
+using Xunit;
+
+namespace CrossLangDevStudio.Tests;
+
+public class MainWindowTests
+{
+    [AvaloniaFact]
+    public void StartsOnTheWelcomeTab()
+    {
+        var vm = new MainWindowViewModel([]);
+        var window = TestApp.Show(vm);
+        Assert.IsType<WelcomeViewModel>(vm.SelectedTab.Body);
+        Assert.Single(window.GetVisualDescendants().OfType<WelcomeView>());
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void OpeningAProjectFolderBuildsTheTree()
+    {
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([dir]);
+        var root = vm.ProjectFiles.Single();
+        Assert.Equal("Demo", root.Title);
+        Assert.Equal(["Project", "src", "cross.json", "Sample.crvm"], root.SubNodes!.Select(n => n.Title));
+        Assert.Equal(["Configuration", "Project Packages", "Project Dependencies (folders)"], vm.Node("Project").SubNodes!.Select(n => n.Title));
+        Assert.Equal("main.tcross", vm.Node("src").SubNodes!.Single().Title);
+        Assert.DoesNotContain(vm.TabItems, t => t.Body is WelcomeViewModel);
+    }
+
+    [AvaloniaFact]
+    public void TextFileOpensInAnEditorTabAndSaves()
+    {
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([dir]);
+        var window = TestApp.Show(vm);
+        var view = window.Open<FileEditorView>(vm, "src", "main.tcross");
+        var editor = Assert.IsType<FileEditorViewModel>(view.DataContext);
+        Assert.Same(editor.TextEditor, view.Content);
+        Assert.Equal("Console.WriteLine(\"Hi\");\n", editor.TextEditor.Text);
+
+        editor.TextEditor.Text = "print(1);\n";
+        Assert.Equal("main.tcross*", vm.SelectedTab.Header);
+        vm.SaveCommand.Execute(null);
+        Assert.Equal("print(1);\n", File.ReadAllText(Path.Combine(dir, "src", "main.tcross")));
+        Assert.Equal("main.tcross", vm.SelectedTab.Header);
+        Assert.False(vm.HasUnsaved);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void PackageOpensInTheViewerWithItsFunctionsAndClasses()
+    {
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([dir]);
+        var window = TestApp.Show(vm);
+        var view = window.Open<CRVMViewerView>(vm, "Sample.crvm");
+        var text = string.Join("\n", view.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Inlines?.Text ?? t.Text));
+        Assert.Contains("/^Adds two numbers^/", text);
+        Assert.Matches(@"func\s*Add\s*\(\s*a, b\s*\)", text);
+        Assert.Matches(@"class\s*Greeter\s*\{", text);
+        Assert.Matches(@"public\s*Greet\s*\(\s*who\s*\)", text);
+        Assert.Matches(@"public\s*count\s*;", text);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void ProjectConfigurationSavesToCrossJson()
+    {
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([dir]);
+        var window = TestApp.Show(vm);
+        var config = Assert.IsType<ProjectConfigurationViewModel>(window.Open<ProjectConfigurationView>(vm, "Project", "Configuration").DataContext);
+        Assert.Equal("Demo", config.Name);
+        config.Name = "Renamed";
+        config.Type = Array.IndexOf(CrossLangShell.ProjectTypes, "tool");
+        config.Description = "About it";
+        Assert.Equal("Project Configuration*", vm.SelectedTab.Header);
+        config.SaveCommand.Execute(null);
+
+        var json = JObject.Parse(File.ReadAllText(Path.Combine(dir, "cross.json")));
+        Assert.Equal("Renamed", (string?)json["name"]);
+        Assert.Equal("tool", (string?)json["info"]!["type"]);
+        Assert.Equal("About it", (string?)json["info"]!["description"]);
+        Assert.Equal("../Other", (string?)json["project_dependencies"]![0]);
+        Assert.Equal("Project Configuration", vm.SelectedTab.Header);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void ProjectDependenciesRemovesAReference()
+    {
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([dir]);
+        var window = TestApp.Show(vm);
+        var deps = Assert.IsType<AddProjectReferenceViewModel>(window.Open<AddProjectReferenceView>(vm, "Project", "Project Dependencies (folders)").DataContext);
+        deps.References.Single(r => r.Path == "../Other").RemoveCommand.Execute(null);
+        Assert.Empty(deps.References);
+        var json = JObject.Parse(File.ReadAllText(Path.Combine(dir, "cross.json")));
+        Assert.Empty(json["project_dependencies"]!);
+        Assert.Equal("Demo", (string?)json["name"]);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void NewTabCreatesAFileAndAFolder()
+    {
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([dir]);
+        var window = TestApp.Show(vm);
+        var tabs = window.GetVisualDescendants().OfType<TabsControl>().Single();
+
+        tabs.AddItem();
+        Dispatcher.UIThread.RunJobs();
+        var newTab = Assert.IsType<NewTabViewModel>(window.GetVisualDescendants().OfType<NewTabView>().Single().DataContext);
+        newTab.FilePath = "src/extra.tcross";
+        newTab.CreateFileCommand.Execute(null);
+        Assert.True(File.Exists(Path.Combine(dir, "src", "extra.tcross")));
+        Assert.Equal("extra.tcross", vm.SelectedTab.Header);
+        Assert.DoesNotContain(vm.TabItems, t => t.Body is NewTabViewModel);
+
+        tabs.AddItem();
+        Dispatcher.UIThread.RunJobs();
+        newTab = Assert.IsType<NewTabViewModel>(vm.SelectedTab.Body);
+        newTab.FilePath = "lib";
+        newTab.CreateDirectoryCommand.Execute(null);
+        Assert.True(Directory.Exists(Path.Combine(dir, "lib")));
+        Assert.Contains(vm.ProjectFiles.Single().SubNodes!, n => n.Title == "lib");
+        TestApp.Close(window);
+    }
+}
