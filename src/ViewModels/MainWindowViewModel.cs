@@ -104,7 +104,7 @@ public partial class MainWindowViewModel : ViewModelBase
     /// host the dialog, nothing is asked and the tab closes unsaved.
     /// </summary>
     private async Task CloseTabAsync(TabClosingEventArgs e, ISavable savable) {
-        var msgbox = MessageBoxManager.GetMessageBoxStandard("Save?", $"Do you want to save {Path.GetFileName(savable.FilePath)}.?", MsBox.Avalonia.Enums.ButtonEnum.YesNoCancel, MsBox.Avalonia.Enums.Icon.Question, WindowStartupLocation.CenterScreen);
+        var msgbox = MessageBoxManager.GetMessageBoxStandard("Save?", $"Do you want to save {Path.GetFileName(savable.FilePath)}.?", MsBox.Avalonia.Enums.ButtonEnum.YesNoCancel, MsBox.Avalonia.Enums.Icon.Question, windowStartupLocation: WindowStartupLocation.CenterScreen);
         var window = await WeakReferenceMessenger.Default.Send<GetWindowMessage>();
         if (window != null) {
             switch (await msgbox.ShowWindowDialogAsync(window)) {
@@ -261,7 +261,7 @@ public partial class MainWindowViewModel : ViewModelBase
                     if (cfg != null && cfg.ProjectDirectory == CurrentProject) {
                         proj_id = tab;
                         if (cfg.HasRecovery) {
-                            var msgbox = MessageBoxManager.GetMessageBoxStandard("Autorecovery", $"Found a autorecovery from {cfg.Date} do you want to load it?", MsBox.Avalonia.Enums.ButtonEnum.YesNo, MsBox.Avalonia.Enums.Icon.Question, WindowStartupLocation.CenterScreen);
+                            var msgbox = MessageBoxManager.GetMessageBoxStandard("Autorecovery", $"Found a autorecovery from {cfg.Date} do you want to load it?", MsBox.Avalonia.Enums.ButtonEnum.YesNo, MsBox.Avalonia.Enums.Icon.Question, windowStartupLocation: WindowStartupLocation.CenterScreen);
                             var window = await WeakReferenceMessenger.Default.Send<GetWindowMessage>();
                             if (window != null && await msgbox.ShowWindowDialogAsync(window) == MsBox.Avalonia.Enums.ButtonResult.Yes) {
                                 // Recovered files overwrite the project files of the same name.
@@ -621,7 +621,7 @@ public partial class MainWindowViewModel : ViewModelBase
     private async Task PushPackageAsync() {
         this.SaveAll();
         if (Directory.Exists(CurrentProject)) {
-            var msgbox = MessageBoxManager.GetMessageBoxStandard("Push Package Confirmation", $"Are you sure you want to push the package?", MsBox.Avalonia.Enums.ButtonEnum.YesNo, MsBox.Avalonia.Enums.Icon.Question, WindowStartupLocation.CenterScreen);
+            var msgbox = MessageBoxManager.GetMessageBoxStandard("Push Package Confirmation", $"Are you sure you want to push the package?", MsBox.Avalonia.Enums.ButtonEnum.YesNo, MsBox.Avalonia.Enums.Icon.Question, windowStartupLocation: WindowStartupLocation.CenterScreen);
             var window = await WeakReferenceMessenger.Default.Send<GetWindowMessage>();
             if (window != null && await msgbox.ShowWindowDialogAsync(window) == MsBox.Avalonia.Enums.ButtonResult.Yes) {
                 CrossLangShell.PushProjectInFolder(CurrentProject);
