@@ -18,7 +18,7 @@ namespace CrossLangDevStudio
                 if (!string.IsNullOrWhiteSpace(PreferedProjectDirectory)) {
                     return PreferedProjectDirectory;
                 }
-                string dflt = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "CrossLangProjects");
+                string dflt = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), "CrossLangProjects");
                 System.IO.Directory.CreateDirectory(dflt);
                 return dflt;
             }
