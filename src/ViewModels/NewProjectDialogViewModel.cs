@@ -15,7 +15,9 @@ namespace CrossLangDevStudio.ViewModels
     {
         public NewProjectDialogViewModel()
         {
-            foreach (string configFile in Directory.EnumerateFiles(Path.Combine(CrossLangShell.CrossLangConfigDirectory, "Templates"), "*.crvm"))
+            // Templates are installed as Templates/<name>/<name>.crvm, the layout
+            // TemplatePackageManager lists and uninstalls.
+            foreach (string configFile in Directory.EnumerateFiles(Path.Combine(CrossLangShell.CrossLangConfigDirectory, "Templates"), "*.crvm", SearchOption.AllDirectories))
             {
                 CrossLangFile file = new CrossLangFile();
                 try
