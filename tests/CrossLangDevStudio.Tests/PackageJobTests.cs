@@ -1,0 +1,143 @@
+using System.IO.Compression;
+using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
+using CrossLangDevStudio.Models;
+using CrossLangDevStudio.ViewModels;
+using CrossLangDevStudio.Views;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CrossLangDevStudio.Tests;
+
+/// <summary>
+/// The jobs that run through the crosslang tool and the package server (their stand-ins here).
+/// </summary>
+public class PackageJobTests
+{
+    static string Unique(string name) => name + Guid.NewGuid().ToString("N")[..8];
+
+    /// <summary>
+    /// Searches a package tab for one package and installs the version the dialog shows.
+    /// </summary>
+    static PackageManagerViewModel.Package SearchAndInstall(MainWindow window, PackageManagerViewModel packages, string name)
+    {
+        packages.Search = name;
+        var search = packages.SearchPackagesCommand.ExecuteAsync(null);
+        TestApp.Until(() => search.IsCompleted);
+        var row = packages.PackageList.Single();
+        Assert.Equal(name, row.Name);
+        var install = row.MainButtonCommand.ExecuteAsync(null);
+        var dialog = (InstallPackageDialogViewModel)window.Dialog<InstallPackageDialog>().DataContext!;
+        TestApp.Until(() => dialog.Versions.Count > 0);
+        dialog.InstallCommand.Execute(null);
+        TestApp.Until(() => install.IsCompleted);
+        Assert.True(row.IsInstalled);
+        return row;
+    }
+
+    [AvaloniaFact]
+    public void NewProjectCreatesAndOpensAProjectFromATemplate()
+    {
+        var parent = Path.GetDirectoryName(TestApp.MakeProject())!;
+        var vm = new MainWindowViewModel([]);
+        var window = TestApp.Show(vm);
+        var pending = vm.NewProjectCommand.ExecuteAsync(null);
+        var dialog = (NewProjectDialogViewModel)window.Dialog<NewProjectDialog>().DataContext!;
+        dialog.ParentDirectory = parent;
+        dialog.SelectedTemplate = dialog.CrossLangTemplates.Single(t => t.Name == "Console Application");
+        Assert.Equal("ConsoleApplication1", dialog.Name);
+        dialog.OKCommand.Execute(null);
+        TestApp.Until(() => pending.IsCompleted);
+
+        var dir = Path.Combine(parent, "ConsoleApplication1");
+        Assert.Equal(dir, vm.CurrentProject);
+        Assert.Equal("ConsoleApplication1", (string?)JObject.Parse(File.ReadAllText(Path.Combine(dir, "cross.json")))["name"]);
+        Assert.Equal("main.tcross", vm.Node("src").SubNodes!.Single().Title);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void ProjectPackagesListsAPushedPackageAndInstallingAddsItToCrossJson()
+    {
+        var lib = Unique("Lib");
+        TestApp.Push(lib, "lib", "2.1.0.0-prod");
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([dir]);
+        var window = TestApp.Show(vm);
+        var packages = Assert.IsType<PackageManagerViewModel>(window.Open<PackageManagerView>(vm, "Project", "Project Packages").DataContext);
+
+        var row = SearchAndInstall(window, packages, lib);
+        Assert.StartsWith("Version: 2.1.0.0-prod\tAccount: ", row.Info);
+        Assert.EndsWith("\tType: lib", row.Info);
+        Assert.Equal("About " + lib, row.Description);
+        var dep = JObject.Parse(File.ReadAllText(Path.Combine(dir, "cross.json")))["dependencies"]!.Single();
+        Assert.Equal(lib, (string?)dep["name"]);
+        Assert.Equal("2.1.0.0-prod", (string?)dep["version"]);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void AnInstalledToolIsListedAsInstalledAndUninstallRemovesIt()
+    {
+        var tool = Unique("Tool");
+        TestApp.Push(tool, "tool");
+        var vm = new MainWindowViewModel([]);
+        var window = TestApp.Show(vm);
+        vm.InstallToolCommand.Execute(null);
+        var packages = Assert.IsType<PackageManagerViewModel>(vm.SelectedTab.Body);
+
+        SearchAndInstall(window, packages, tool);
+        var installed = Path.Combine(TestApp.Config, "Tools", tool, tool + ".crvm");
+        Assert.True(File.Exists(installed));
+        var search = packages.SearchPackagesCommand.ExecuteAsync(null);
+        TestApp.Until(() => search.IsCompleted);
+        var row = packages.PackageList.Single();
+        Assert.Equal("Uninstall", row.MainButtonText);
+
+        row.MainButtonCommand.Execute(null);
+        Assert.False(Directory.Exists(Path.GetDirectoryName(installed)));
+        Assert.Equal("Install", row.MainButtonText);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void PublishPacksThePublishedFolderIntoAZip()
+    {
+        var prefix = Unique("Runtime");
+        TestApp.Push(prefix + ".linux", "archive");
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([dir]);
+        var window = TestApp.Show(vm);
+        var pending = vm.PublishCommand.ExecuteAsync(null);
+        var dialog = (PublishDialogViewModel)window.Dialog<PublishDialogView>().DataContext!;
+        dialog.Prefix = prefix;
+        var load = dialog.LoadCommand.ExecuteAsync(null);
+        TestApp.Until(() => load.IsCompleted);
+        Assert.Equal(["copy", "crvm", "cmake", "header", "linux"], dialog.Targets.Select(t => t.Real));
+
+        var zip = Path.Combine(dir, "..", "out.zip");
+        dialog.TargetIndex = 4;
+        dialog.OutputType = 1;
+        dialog.Output = zip;
+        var publish = dialog.PublishCommand.ExecuteAsync(null);
+        TestApp.Until(() => publish.IsCompleted);
+        using var archive = ZipFile.OpenRead(zip);
+        Assert.Equal(["Demo.crvm", prefix + ".linux.crvm"], archive.Entries.Select(e => e.FullName).Order());
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void HelpReferenceOpensTheReferenceInThePackageViewer()
+    {
+        var vm = new MainWindowViewModel([]);
+        var window = TestApp.Show(vm);
+        var pending = vm.ReferenceCommand.ExecuteAsync(null);
+        TestApp.Until(() => pending.IsCompleted);
+        var viewer = Assert.IsType<CRVMViewerViewModel>(vm.SelectedTab.Body);
+        Assert.Equal(Path.Combine(TestApp.Config, "Reference.crvm"), viewer.FilePath);
+        Assert.Contains(viewer.Functions, f => f.Name == "println" && f.Args == "text");
+        Assert.Contains(viewer.Classes, c => c.Name == "Console" && c.Entries.Any(e => e.Name == "WriteLine"));
+        Assert.Single(window.GetVisualDescendants().OfType<CRVMViewerView>());
+        TestApp.Close(window);
+    }
+}
