@@ -248,6 +248,9 @@ public partial class MainWindowViewModel : ViewModelBase
     private async Task InitRecoveryAsync() {
         int maxTab = 0;
         var recoveryDir = Path.Combine(CrossLangShell.CrossLangConfigDirectory, "DevStudio", "Recovery");
+        // Nothing else creates the folder before the first SaveRecovery, which needs the slot set
+        // here.
+        Directory.CreateDirectory(recoveryDir);
         foreach (var dir in Directory.EnumerateDirectories(recoveryDir)) {
             // "_tmp" folders fail to parse and are ignored.
             if (int.TryParse(Path.GetFileName(dir), out var tab)) {

@@ -1,9 +1,11 @@
+using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using CrossLangDevStudio.ViewModels;
 using CrossLangDevStudio.Views;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Tabalonia.Controls;
 using Xunit;
@@ -106,6 +108,43 @@ public class MainWindowTests
         var json = JObject.Parse(File.ReadAllText(Path.Combine(dir, "cross.json")));
         Assert.Empty(json["project_dependencies"]!);
         Assert.Equal("Demo", (string?)json["name"]);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void AutosaveKeepsAnUnsavedEditAndLoadingTheProjectAgainOffersIt()
+    {
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([]);
+        var window = TestApp.Show(vm);
+        vm.LoadProject(dir);
+        var timer = (DispatcherTimer)typeof(MainWindowViewModel).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(vm)!;
+        Assert.True(timer.IsEnabled);
+        var editor = (FileEditorViewModel)window.Open<FileEditorView>(vm, "src", "main.tcross").DataContext!;
+        editor.TextEditor.Text = "unsaved();\n";
+
+        // What the timer's tick runs.
+        typeof(MainWindowViewModel).GetMethod("SaveRecovery", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(vm, null);
+        timer.Stop();
+        var recovery = Path.Combine(TestApp.Config, "DevStudio", "Recovery");
+        RecoveryConfig? Slot(out string file)
+        {
+            file = Directory.GetFiles(recovery, "*.json").FirstOrDefault(f => JsonConvert.DeserializeObject<RecoveryConfig>(File.ReadAllText(f))!.ProjectDirectory == dir) ?? "";
+            return file == "" ? null : JsonConvert.DeserializeObject<RecoveryConfig>(File.ReadAllText(file));
+        }
+        Assert.True(Slot(out var slot)!.HasRecovery);
+        Assert.Equal("unsaved();\n", File.ReadAllText(Path.Combine(slot[..^5], "src", "main.tcross")));
+        editor.Modified = false;
+        TestApp.Close(window);
+
+        var again = new MainWindowViewModel([]);
+        window = TestApp.Show(again);
+        again.LoadProject(dir);
+        var prompt = window.Dialog<Window>();
+        var yes = prompt.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Yes");
+        yes.Command!.Execute(yes.CommandParameter);
+        TestApp.Until(() => File.ReadAllText(Path.Combine(dir, "src", "main.tcross")) == "unsaved();\n");
+        Assert.False(Slot(out _)!.HasRecovery);
         TestApp.Close(window);
     }
 

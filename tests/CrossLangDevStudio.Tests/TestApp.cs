@@ -55,7 +55,7 @@ public static class TestApp
     /// </summary>
     public static void Until(Func<bool> done)
     {
-        var end = DateTime.Now.AddSeconds(60);
+        var end = DateTime.Now.AddSeconds(20);
         while (!done())
         {
             if (DateTime.Now > end)
