@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -49,14 +50,21 @@ public partial class InstallPackageDialogViewModel : ViewModelBase
 
                 if (jsoned != null && jsoned.Success)
                 {
-                    foreach (var vermsg in jsoned.Versions)
+                    // The list is bound to the dialog's ComboBox, so it changes on the UI thread.
+                    await Dispatcher.UIThread.InvokeAsync(() =>
                     {
-                        Versions.Add(vermsg.ToObject());
-                    }
+                        foreach (var vermsg in jsoned.Versions)
+                        {
+                            Versions.Add(vermsg.ToObject());
+                        }
 
-                    // The first returned version is selected by default. If the list is empty,
-                    // index 0 is never valid.
-                    VersionIndex = 0;
+                        // The first returned version is selected by default. VersionIndex is 0
+                        // already and the ComboBox dropped its selection while the list was empty,
+                        // so the index changes for the ComboBox to take it again. If the list is
+                        // empty, index 0 is never valid.
+                        VersionIndex = -1;
+                        VersionIndex = 0;
+                    });
                 }
             }
         });
