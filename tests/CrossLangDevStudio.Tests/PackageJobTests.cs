@@ -1,4 +1,5 @@
 using System.IO.Compression;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using CrossLangDevStudio.Models;
@@ -20,6 +21,12 @@ public class PackageJobTests
     /// Searches a package tab for one package and installs the version the dialog shows.
     /// </summary>
     static PackageManagerViewModel.Package SearchAndInstall(MainWindow window, PackageManagerViewModel packages, string name)
+        => SearchAndInstall(window, packages, name, out _);
+
+    /// <summary>
+    /// As a user does: waits for the version dialog to show a version, then installs it.
+    /// </summary>
+    static PackageManagerViewModel.Package SearchAndInstall(MainWindow window, PackageManagerViewModel packages, string name, out ComboBox versions)
     {
         packages.Search = name;
         var search = packages.SearchPackagesCommand.ExecuteAsync(null);
@@ -27,9 +34,10 @@ public class PackageJobTests
         var row = packages.PackageList.Single();
         Assert.Equal(name, row.Name);
         var install = row.MainButtonCommand.ExecuteAsync(null);
-        var dialog = (InstallPackageDialogViewModel)window.Dialog<InstallPackageDialog>().DataContext!;
-        TestApp.Until(() => dialog.Versions.Count > 0);
-        dialog.InstallCommand.Execute(null);
+        var dialog = window.Dialog<InstallPackageDialog>();
+        var combo = versions = dialog.GetVisualDescendants().OfType<ComboBox>().Single();
+        TestApp.Until(() => combo.SelectedItem != null);
+        ((InstallPackageDialogViewModel)dialog.DataContext!).InstallCommand.Execute(null);
         TestApp.Until(() => install.IsCompleted);
         Assert.True(row.IsInstalled);
         return row;
@@ -73,6 +81,51 @@ public class PackageJobTests
         var dep = JObject.Parse(File.ReadAllText(Path.Combine(dir, "cross.json")))["dependencies"]!.Single();
         Assert.Equal(lib, (string?)dep["name"]);
         Assert.Equal("2.1.0.0-prod", (string?)dep["version"]);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void TheVersionDialogShowsTheFirstVersionAndInstallsTheOneShown()
+    {
+        var lib = Unique("Lib");
+        TestApp.Push(lib, "lib", "1.0.0.0-prod");
+        TestApp.Push(lib, "lib", "1.2.0.0-prod");
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([dir]);
+        var window = TestApp.Show(vm);
+        var packages = Assert.IsType<PackageManagerViewModel>(window.Open<PackageManagerView>(vm, "Project", "Project Packages").DataContext);
+
+        SearchAndInstall(window, packages, lib, out var versions);
+        Assert.Equal(2, versions.ItemCount);
+        Assert.Equal(0, versions.SelectedIndex);
+        Assert.StartsWith("1.2.0.0-prod at ", ((InstallPackageDialogViewModel.VersionObject)versions.SelectedItem!).Text);
+        var dep = JObject.Parse(File.ReadAllText(Path.Combine(dir, "cross.json")))["dependencies"]!.Single();
+        Assert.Equal("1.2.0.0-prod", (string?)dep["version"]);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void AnInstalledTemplateIsOfferedByNewProjectUntilUninstalled()
+    {
+        var template = Unique("Template");
+        TestApp.Push(template, "template");
+        var vm = new MainWindowViewModel([]);
+        var window = TestApp.Show(vm);
+        vm.InstallTemplateCommand.Execute(null);
+        var packages = Assert.IsType<PackageManagerViewModel>(vm.SelectedTab.Body);
+
+        var row = SearchAndInstall(window, packages, template);
+        Assert.Contains(new NewProjectDialogViewModel().CrossLangTemplates, t => t.Name == template + " Pretty");
+        var search = packages.SearchPackagesCommand.ExecuteAsync(null);
+        TestApp.Until(() => search.IsCompleted);
+        row = packages.PackageList.Single();
+        Assert.Equal("Uninstall", row.MainButtonText);
+
+        row.MainButtonCommand.Execute(null);
+        Assert.DoesNotContain(new NewProjectDialogViewModel().CrossLangTemplates, t => t.Name == template + " Pretty");
+        search = packages.SearchPackagesCommand.ExecuteAsync(null);
+        TestApp.Until(() => search.IsCompleted);
+        Assert.Equal("Install", packages.PackageList.Single().MainButtonText);
         TestApp.Close(window);
     }
 
