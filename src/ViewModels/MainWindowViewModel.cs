@@ -266,6 +266,13 @@ public partial class MainWindowViewModel : ViewModelBase
                         if (cfg.HasRecovery) {
                             var msgbox = MessageBoxManager.GetMessageBoxStandard("Autorecovery", $"Found a autorecovery from {cfg.Date} do you want to load it?", MsBox.Avalonia.Enums.ButtonEnum.YesNo, MsBox.Avalonia.Enums.Icon.Question, windowStartupLocation: WindowStartupLocation.CenterScreen);
                             var window = await WeakReferenceMessenger.Default.Send<GetWindowMessage>();
+                            // A project given on the command line loads before the main window
+                            // shows, and the prompt needs a visible owner.
+                            if (window != null && !window.IsVisible) {
+                                var opened = new TaskCompletionSource();
+                                window.Opened += (sender, e) => opened.TrySetResult();
+                                await opened.Task;
+                            }
                             if (window != null && await msgbox.ShowWindowDialogAsync(window) == MsBox.Avalonia.Enums.ButtonResult.Yes) {
                                 // Recovered files overwrite the project files of the same name.
                                 CopyDir(dir, CurrentProject);

@@ -137,9 +137,11 @@ public class MainWindowTests
         editor.Modified = false;
         TestApp.Close(window);
 
-        var again = new MainWindowViewModel([]);
-        window = TestApp.Show(again);
-        again.LoadProject(dir);
+        // Loaded again as the app starts with a project: the view model is made before the window
+        // shows.
+        window = new MainWindow();
+        window.DataContext = new MainWindowViewModel([dir]);
+        window.Show();
         var prompt = window.Dialog<Window>();
         var yes = prompt.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Yes");
         yes.Command!.Execute(yes.CommandParameter);
