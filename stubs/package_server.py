@@ -85,8 +85,8 @@ class Handler(BaseHTTPRequestHandler):
             found = self.find(query)
             icon = crvm.read_package(found[1])["icon"] if found else None
             self.send(icon or blank_png(), "image/png")
-        elif url.path == "/api/v1/download" and self.find(query):
-            with open(self.find(query)[1], "rb") as f:
+        elif url.path == "/api/v1/download" and (found := self.find(query)):
+            with open(found[1], "rb") as f:
                 self.send(f.read(), "application/octet-stream")
         else:
             self.send({"success": False}, status=404)
