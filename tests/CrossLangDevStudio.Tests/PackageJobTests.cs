@@ -18,6 +18,16 @@ public class PackageJobTests
     static string Unique(string name) => name + Guid.NewGuid().ToString("N")[..8];
 
     /// <summary>
+    /// Runs the package tab's search and returns its one row.
+    /// </summary>
+    static PackageManagerViewModel.Package Search(PackageManagerViewModel packages)
+    {
+        var search = packages.SearchPackagesCommand.ExecuteAsync(null);
+        TestApp.Until(() => search.IsCompleted);
+        return packages.PackageList.Single();
+    }
+
+    /// <summary>
     /// Searches a package tab for one package and installs the version the dialog shows.
     /// </summary>
     static PackageManagerViewModel.Package SearchAndInstall(MainWindow window, PackageManagerViewModel packages, string name)
@@ -29,9 +39,7 @@ public class PackageJobTests
     static PackageManagerViewModel.Package SearchAndInstall(MainWindow window, PackageManagerViewModel packages, string name, out ComboBox versions)
     {
         packages.Search = name;
-        var search = packages.SearchPackagesCommand.ExecuteAsync(null);
-        TestApp.Until(() => search.IsCompleted);
-        var row = packages.PackageList.Single();
+        var row = Search(packages);
         Assert.Equal(name, row.Name);
         var install = row.MainButtonCommand.ExecuteAsync(null);
         var dialog = window.Dialog<InstallPackageDialog>();
@@ -116,16 +124,12 @@ public class PackageJobTests
 
         var row = SearchAndInstall(window, packages, template);
         Assert.Contains(new NewProjectDialogViewModel().CrossLangTemplates, t => t.Name == template + " Pretty");
-        var search = packages.SearchPackagesCommand.ExecuteAsync(null);
-        TestApp.Until(() => search.IsCompleted);
-        row = packages.PackageList.Single();
+        row = Search(packages);
         Assert.Equal("Uninstall", row.MainButtonText);
 
         row.MainButtonCommand.Execute(null);
         Assert.DoesNotContain(new NewProjectDialogViewModel().CrossLangTemplates, t => t.Name == template + " Pretty");
-        search = packages.SearchPackagesCommand.ExecuteAsync(null);
-        TestApp.Until(() => search.IsCompleted);
-        Assert.Equal("Install", packages.PackageList.Single().MainButtonText);
+        Assert.Equal("Install", Search(packages).MainButtonText);
         TestApp.Close(window);
     }
 
@@ -142,9 +146,7 @@ public class PackageJobTests
         SearchAndInstall(window, packages, tool);
         var installed = Path.Combine(TestApp.Config, "Tools", tool, tool + ".crvm");
         Assert.True(File.Exists(installed));
-        var search = packages.SearchPackagesCommand.ExecuteAsync(null);
-        TestApp.Until(() => search.IsCompleted);
-        var row = packages.PackageList.Single();
+        var row = Search(packages);
         Assert.Equal("Uninstall", row.MainButtonText);
 
         row.MainButtonCommand.Execute(null);
