@@ -432,8 +432,8 @@ public partial class MainWindowViewModel : ViewModelBase
             var fileName = Path.Combine(CurrentProject, "cross.json");
             if (File.Exists(fileName)) {
                 foreach (var item in TabItems) {
-                    // Only one project packages tab is kept, whichever project it was opened for.
-                    if (item.Body is PackageManagerViewModel pm && pm.Packages is ProjectPackageManager ppm) {
+                    // A project packages tab belongs to the project whose cross.json it edits.
+                    if (item.Body is PackageManagerViewModel pm && pm.Packages is ProjectPackageManager ppm && ppm.Path == fileName) {
                         SelectedTab = item;
                         return;
                     }

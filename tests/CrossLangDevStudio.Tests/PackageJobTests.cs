@@ -93,6 +93,25 @@ public class PackageJobTests
     }
 
     [AvaloniaFact]
+    public void AfterOpeningAnotherProjectAddPackageInstallsIntoThatProject()
+    {
+        var lib = Unique("Lib");
+        TestApp.Push(lib, "lib");
+        var first = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([first]);
+        var window = TestApp.Show(vm);
+        window.Open<PackageManagerView>(vm, "Project", "Project Packages");
+        var second = TestApp.MakeProject();
+        vm.LoadProject(second);
+        vm.AddPackageCommand.Execute(null);
+
+        SearchAndInstall(window, Assert.IsType<PackageManagerViewModel>(vm.SelectedTab.Body), lib);
+        Assert.Equal(lib, (string?)JObject.Parse(File.ReadAllText(Path.Combine(second, "cross.json")))["dependencies"]!.Single()["name"]);
+        Assert.Null(JObject.Parse(File.ReadAllText(Path.Combine(first, "cross.json")))["dependencies"]);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
     public void TheVersionDialogShowsTheFirstVersionAndInstallsTheOneShown()
     {
         var lib = Unique("Lib");
