@@ -182,14 +182,14 @@ public partial class MainWindowViewModel : ViewModelBase
     private Avalonia.Threading.DispatcherTimer timer = new Avalonia.Threading.DispatcherTimer();
 
     /// <summary>
-    /// The timer is stopped first so autosave cannot write under the old proj_id while the slot for
-    /// the new project is being found. Folders without cross.json are ignored and leave the
-    /// previous project in place.
+    /// Folders without cross.json are ignored and leave the previous project, and its autosave, in
+    /// place. Once the folder is taken the timer is stopped, so autosave cannot write under the old
+    /// proj_id while the slot for the new project is being found.
     /// </summary>
     internal void LoadProject(string obj) {
-        timer.Stop();
         if (!File.Exists(Path.Combine(obj, "cross.json")))
             return;
+        timer.Stop();
         CrossLangShell.EnsureRecent(obj);
         CurrentProject = obj.TrimEnd(Path.DirectorySeparatorChar);
         // Not awaited. The tree refresh goes ahead while the recovery prompt may still be open.

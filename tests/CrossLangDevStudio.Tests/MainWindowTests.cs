@@ -118,7 +118,7 @@ public class MainWindowTests
         var vm = new MainWindowViewModel([]);
         var window = TestApp.Show(vm);
         vm.LoadProject(dir);
-        var timer = (DispatcherTimer)typeof(MainWindowViewModel).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(vm)!;
+        var timer = Autosave(vm);
         Assert.True(timer.IsEnabled);
         var editor = (FileEditorViewModel)window.Open<FileEditorView>(vm, "src", "main.tcross").DataContext!;
         editor.TextEditor.Text = "unsaved();\n";
@@ -149,6 +149,23 @@ public class MainWindowTests
         Assert.False(Slot(out _)!.HasRecovery);
         TestApp.Close(window);
     }
+
+    [AvaloniaFact]
+    public void OpeningAFolderWithoutCrossJsonKeepsTheProjectAndItsAutosave()
+    {
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([dir]);
+        vm.LoadProject(Path.Combine(dir, "src"));
+        Assert.Equal(dir, vm.CurrentProject);
+        Assert.True(Autosave(vm).IsEnabled);
+        Autosave(vm).Stop();
+    }
+
+    /// <summary>
+    /// The timer whose tick writes the recovery snapshot.
+    /// </summary>
+    static DispatcherTimer Autosave(MainWindowViewModel vm)
+        => (DispatcherTimer)typeof(MainWindowViewModel).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(vm)!;
 
     [AvaloniaFact]
     public void NewTabCreatesAFileAndAFolder()
