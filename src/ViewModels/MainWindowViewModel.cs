@@ -191,7 +191,7 @@ public partial class MainWindowViewModel : ViewModelBase
             return;
         timer.Stop();
         CrossLangShell.EnsureRecent(obj);
-        CurrentProject = obj.TrimEnd(Path.DirectorySeparatorChar);
+        CurrentProject = Path.GetFullPath(obj).TrimEnd(Path.DirectorySeparatorChar);
         // Not awaited. The tree refresh goes ahead while the recovery prompt may still be open.
         InitRecoveryAsync();
         Refresh(CurrentProject);
@@ -259,8 +259,8 @@ public partial class MainWindowViewModel : ViewModelBase
                 var configFile = dir + ".json";
                 if (File.Exists(configFile)) {
                     var cfg = JsonConvert.DeserializeObject<RecoveryConfig>(File.ReadAllText(configFile));
-                    // This compares exact strings, which is why LoadProject trims trailing
-                    // separators before it gets here.
+                    // This compares exact strings, which is why LoadProject makes the path full
+                    // and trims trailing separators before it gets here.
                     if (cfg != null && cfg.ProjectDirectory == CurrentProject) {
                         proj_id = tab;
                         if (cfg.HasRecovery) {

@@ -38,6 +38,15 @@ public class MainWindowTests
     }
 
     [AvaloniaFact]
+    public void ARelativeProjectFolderOpensUnderItsFullPath()
+    {
+        var dir = TestApp.MakeProject();
+        var vm = new MainWindowViewModel([Path.GetRelativePath(Environment.CurrentDirectory, dir) + "/."]);
+        Assert.Equal(dir, vm.CurrentProject);
+        Assert.Equal("Demo", vm.ProjectFiles.Single().Title);
+    }
+
+    [AvaloniaFact]
     public void TextFileOpensInAnEditorTabAndSaves()
     {
         var dir = TestApp.MakeProject();
