@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using CrossLangDevStudio.Models;
 using CrossLangDevStudio.ViewModels;
@@ -171,6 +172,26 @@ public class PackageJobTests
         row.MainButtonCommand.Execute(null);
         Assert.False(Directory.Exists(Path.GetDirectoryName(installed)));
         Assert.Equal("Install", row.MainButtonText);
+        TestApp.Close(window);
+    }
+
+    [AvaloniaFact]
+    public void PageTwoListsThePackagesPastTheFirstTwenty()
+    {
+        var prefix = Unique("Paged");
+        for (int i = 0; i < 22; i++)
+            TestApp.Push(prefix + i.ToString("00"), "tool");
+        var vm = new MainWindowViewModel([]);
+        var window = TestApp.Show(vm);
+        vm.InstallToolCommand.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        var view = window.GetVisualDescendants().OfType<PackageManagerView>().Single();
+        var packages = (PackageManagerViewModel)view.DataContext!;
+        packages.Search = prefix;
+        view.GetVisualDescendants().OfType<NumericUpDown>().Single().Value = 2;
+        var search = packages.SearchPackagesCommand.ExecuteAsync(null);
+        TestApp.Until(() => search.IsCompleted);
+        Assert.Equal([prefix + "20", prefix + "21"], packages.PackageList.Select(p => p.Name));
         TestApp.Close(window);
     }
 
