@@ -563,13 +563,16 @@ namespace CrossLangDevStudio
         #region Run script in the background
         /// <summary>
         /// Runs hidden and waits for exit. The exit code and output are discarded. The command is
-        /// looked up through GetRealPath, so an unresolved name leaves FileName empty.
+        /// looked up through GetRealPath, and an unresolved name runs nothing.
         /// </summary>
         public static async Task RunCommandAsync(string workingDirectory, string commandName, params string[] args)
         {
             using var proc = new Process();
             proc.StartInfo.WorkingDirectory = workingDirectory;
             proc.StartInfo.FileName = GetRealPath(commandName);
+            if (string.IsNullOrWhiteSpace(proc.StartInfo.FileName)) {
+                return;
+            }
             proc.StartInfo.CreateNoWindow = true;
             proc.StartInfo.UseShellExecute = false;
             proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;

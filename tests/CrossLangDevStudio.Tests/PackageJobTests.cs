@@ -233,6 +233,20 @@ public class PackageJobTests
         Assert.Contains(viewer.Functions, f => f.Name == "println" && f.Args == "text");
         Assert.Contains(viewer.Classes, c => c.Name == "Console" && c.Entries.Any(e => e.Name == "WriteLine"));
         Assert.Single(window.GetVisualDescendants().OfType<CRVMViewerView>());
+
+        // Without crosslang on PATH there is nothing to run, and that is no error.
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", "");
+        try
+        {
+            pending = vm.ReferenceCommand.ExecuteAsync(null);
+            TestApp.Until(() => pending.IsCompleted);
+            Assert.False(pending.IsFaulted);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
         TestApp.Close(window);
     }
 }
