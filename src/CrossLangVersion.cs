@@ -87,8 +87,8 @@ namespace CrossLangDevStudio
                 // UInt16.TryParse then rejects it.
                 var version_numbers = split[0].Split(['.'], 4, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 if (version_numbers.Length >= 1) {
-                    // Each part must fit its field: 0-255 for major, minor and patch, and 0-65535
-                    // for build.
+                    // Each part must fit its field: 0-255 for major, minor and patch, and 0-16383
+                    // for build, the 14 bits that BuildAndStage leaves it.
                     if (!Byte.TryParse(version_numbers[0], out major)) {
                         version = new CrossLangVersion();
                         return false;
@@ -101,7 +101,7 @@ namespace CrossLangDevStudio
                         version = new CrossLangVersion();
                         return false;
                     }
-                    if (version_numbers.Length > 3 && !UInt16.TryParse(version_numbers[3], out build)) {
+                    if (version_numbers.Length > 3 && (!UInt16.TryParse(version_numbers[3], out build) || build > 0x3FFF)) {
                         version = new CrossLangVersion();
                         return false;
                     }

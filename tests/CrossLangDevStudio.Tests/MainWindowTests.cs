@@ -102,6 +102,11 @@ public class MainWindowTests
         Assert.Equal("About it", (string?)json["info"]!["description"]);
         Assert.Equal("../Other", (string?)json["project_dependencies"]![0]);
         Assert.Equal("Project Configuration", vm.SelectedTab.Header);
+
+        // A build past 16383 doesn't fit a package's version, so the version in the file stays.
+        config.Version = "1.0.0.16384-prod";
+        config.SaveCommand.Execute(null);
+        Assert.Equal("1.0.0.0-dev", (string?)JObject.Parse(File.ReadAllText(Path.Combine(dir, "cross.json")))["version"]);
         TestApp.Close(window);
     }
 
