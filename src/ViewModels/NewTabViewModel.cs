@@ -65,9 +65,10 @@ namespace CrossLangDevStudio.ViewModels
         [RelayCommand]
         private async Task DownloadFileAsync()
         {
+            // Set once File.Create has replaced whatever was at the path.
+            bool created = false;
             try
             {
-                                using FileStream destStrm = File.Create(Path.Combine(mainWindowViewModel.CurrentProject, FilePath));
                                 HttpResponseMessage response = await mainWindowViewModel.Client.GetAsync(Url);
                                 long length = 0;
                                 long offset = 0;
@@ -75,6 +76,8 @@ namespace CrossLangDevStudio.ViewModels
 
                                 if(response.IsSuccessStatusCode)
                                 {
+                                    using FileStream destStrm = File.Create(Path.Combine(mainWindowViewModel.CurrentProject, FilePath));
+                                    created = true;
                                     if(response.Content.Headers.ContentLength.HasValue)
                                     {
                                         length = response.Content.Headers.ContentLength.Value;
@@ -118,9 +121,10 @@ namespace CrossLangDevStudio.ViewModels
             }
             catch (Exception)
             {
-                // Removes the partial or empty file that File.Create made before the request was
-                // sent.
-                File.Delete(Path.Combine(mainWindowViewModel.CurrentProject, FilePath));
+                // Removes the partial file that this download created. A failed request leaves the
+                // path as it was.
+                if (created)
+                    File.Delete(Path.Combine(mainWindowViewModel.CurrentProject, FilePath));
                 // The failure is shown by rewriting the address field, so a retry has to remove
                 // the prefix first.
                 Url = "FAILED: " + Url;

@@ -205,6 +205,17 @@ public class MainWindowTests
         newTab.CreateDirectoryCommand.Execute(null);
         Assert.True(Directory.Exists(Path.Combine(dir, "lib")));
         Assert.Contains(vm.ProjectFiles.Single().SubNodes!, n => n.Title == "lib");
+
+        // A download the server refuses leaves the file at the path as it was.
+        tabs.AddItem();
+        Dispatcher.UIThread.RunJobs();
+        newTab = Assert.IsType<NewTabViewModel>(vm.SelectedTab.Body);
+        newTab.FilePath = "src/main.tcross";
+        newTab.Url = CrossLangShell.GetServers()[0] + "missing.tcross";
+        var download = newTab.DownloadFileCommand.ExecuteAsync(null);
+        TestApp.Until(() => download.IsCompleted);
+        Assert.StartsWith("FAILED: ", newTab.Url);
+        Assert.Equal("Console.WriteLine(\"Hi\");\n", File.ReadAllText(Path.Combine(dir, "src", "main.tcross")));
         TestApp.Close(window);
     }
 }
