@@ -535,25 +535,18 @@ namespace CrossLangDevStudio
             } else if (OperatingSystem.IsMacOS()) {
                 using var proc = new Process();
                 proc.StartInfo.WorkingDirectory = workingDirectory;
-                // Launches Terminal through open by bundle id, passing the rest of the arguments
-                // on.
-                proc.StartInfo.FileName = GetRealPath("open");
+                // Has Terminal run the command line through osascript, which hands the argument
+                // after the script to its run handler, so the line needs no AppleScript quoting.
+                proc.StartInfo.FileName = GetRealPath("osascript");
                 proc.StartInfo.UseShellExecute = false;
                 if (commandName.Length != 0) {
-                    proc.StartInfo.ArgumentList.Add("-b");
-                    proc.StartInfo.ArgumentList.Add("com.apple.terminal");
-                    if (keepOpen) {
-                        proc.StartInfo.ArgumentList.Add("bash");
-                        proc.StartInfo.ArgumentList.Add("-c");
-                        // The cd is embedded because the new terminal does not inherit this
-                        // working directory.
-                        proc.StartInfo.ArgumentList.Add(EscapeMacBashCommand(workingDirectory, keepOpen, commandName, args));
-                    } else {
-                        proc.StartInfo.ArgumentList.Add(commandName);
-                        foreach (var arg in args) {
-                            proc.StartInfo.ArgumentList.Add(arg);
-                        }
+                    foreach (var line in new[] { "on run argv", "tell application \"Terminal\" to do script (item 1 of argv)", "tell application \"Terminal\" to activate", "end run" }) {
+                        proc.StartInfo.ArgumentList.Add("-e");
+                        proc.StartInfo.ArgumentList.Add(line);
                     }
+                    // The cd is embedded because the new terminal does not inherit this working
+                    // directory.
+                    proc.StartInfo.ArgumentList.Add(EscapeMacBashCommand(workingDirectory, keepOpen, commandName, args));
                 }
                 proc.Start();
             }
