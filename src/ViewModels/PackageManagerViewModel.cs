@@ -85,12 +85,18 @@ public partial class PackageManagerViewModel : ViewModelBase
                     pkg.IsInstalled = false;
                 };
                 // Icons are fetched one by one inside the loop, so each row appears only after its
-                // icon has loaded, and one failed icon request stops the rest of the list.
-                var icon = await Main.Client.GetByteArrayAsync($"{server}/api/v1/package_icon.png?name={HttpUtility.UrlEncode(item.Name)}&version={item.Version.ToString()}");
-                using var mem = new MemoryStream(icon, false);
-                // The icon is decoded straight to a height of 64, so a large image is never kept
-                // at full size.
-                pkg.Icon = Bitmap.DecodeToHeight(mem, 64, BitmapInterpolationMode.HighQuality);
+                // icon has loaded. A row whose icon fails to load or decode is listed without one.
+                try
+                {
+                    var icon = await Main.Client.GetByteArrayAsync($"{server}/api/v1/package_icon.png?name={HttpUtility.UrlEncode(item.Name)}&version={item.Version.ToString()}");
+                    using var mem = new MemoryStream(icon, false);
+                    // The icon is decoded straight to a height of 64, so a large image is never
+                    // kept at full size.
+                    pkg.Icon = Bitmap.DecodeToHeight(mem, 64, BitmapInterpolationMode.HighQuality);
+                }
+                catch (Exception)
+                {
+                }
                 PackageList.Add(pkg);
             }
         }

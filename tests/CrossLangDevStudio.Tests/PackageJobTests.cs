@@ -90,7 +90,20 @@ public class PackageJobTests
         var dep = JObject.Parse(File.ReadAllText(Path.Combine(dir, "cross.json")))["dependencies"]!.Single();
         Assert.Equal(lib, (string?)dep["name"]);
         Assert.Equal("2.1.0.0-prod", (string?)dep["version"]);
+
+        // A package whose icon can't be had is still listed, without an icon.
+        vm.Client = new HttpClient(new NoIcons());
+        Assert.Null(Search(packages).Icon);
         TestApp.Close(window);
+    }
+
+    /// <summary>
+    /// Answers each icon request with 404, as a server does for a package without an icon.
+    /// </summary>
+    class NoIcons() : DelegatingHandler(new HttpClientHandler())
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
+            => request.RequestUri!.AbsolutePath.EndsWith("package_icon.png") ? Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.NotFound)) : base.SendAsync(request, token);
     }
 
     [AvaloniaFact]
