@@ -327,7 +327,7 @@ public partial class MainWindowViewModel : ViewModelBase
         foreach (var item in this.TabItems) {
             // Files outside the project folder are skipped, because recovery is copied back
             // relative to the project root.
-            if (item.Body is ISavable doc && doc.Modified && doc.FilePath.StartsWith(this.CurrentProject)) {
+            if (item.Body is ISavable doc && doc.Modified && doc.FilePath.StartsWith(this.CurrentProject + Path.DirectorySeparatorChar)) {
                 // For example, project "/p" and file "/p/src/a.tcross" give "src/a.tcross", which
                 // is recreated under the temp folder.
                 var relativePath = Path.GetRelativePath(this.CurrentProject, doc.FilePath);
