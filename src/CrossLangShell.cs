@@ -58,8 +58,12 @@ namespace CrossLangDevStudio
             foreach (var ch in val) {
                 switch (ch) {
                     case '!':
+                        // Inside double quotes a shell keeps a backslash before '!', and an
+                        // interactive one, as Terminal runs a Mac command in, expands a bare '!',
+                        // so it goes in single quotes between them.
+                        builder.Append("\"'!'\"");
+                        break;
                     case '\"':
-                    case '#':
                     case '$':
                     case '\\':
                     case '`':
