@@ -25,7 +25,7 @@ namespace CrossLangDevStudio
         /// The project's source repository
         /// </summary>
         [JsonProperty("repo")]
-        public string Repoository { get; set; }
+        public string Repository { get; set; }
         /// <summary>
         /// The project's website
         /// </summary>

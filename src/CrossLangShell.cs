@@ -184,11 +184,11 @@ namespace CrossLangDevStudio
             }
             string clds_config_directory = Path.Combine(CrossLangConfigDirectory, "DevStudio");
             Directory.CreateDirectory(clds_config_directory);
-            string settings_file = Path.Combine(clds_config_directory, "Recents.json");
-            if (File.Exists(settings_file)) {
-                var settings = JsonConvert.DeserializeObject<List<string>>(File.ReadAllText(settings_file));
-                if (settings != null) {
-                    return settings;
+            string recents_file = Path.Combine(clds_config_directory, "Recents.json");
+            if (File.Exists(recents_file)) {
+                var recents = JsonConvert.DeserializeObject<List<string>>(File.ReadAllText(recents_file));
+                if (recents != null) {
+                    return recents;
                 }
             }
             return new List<string>();
@@ -237,8 +237,8 @@ namespace CrossLangDevStudio
             }
             string clds_config_directory = Path.Combine(CrossLangConfigDirectory, "DevStudio");
             Directory.CreateDirectory(clds_config_directory);
-            string settings_file = Path.Combine(clds_config_directory, "Recents.json");
-            File.WriteAllText(settings_file, JsonConvert.SerializeObject(projs, Formatting.Indented));
+            string recents_file = Path.Combine(clds_config_directory, "Recents.json");
+            File.WriteAllText(recents_file, JsonConvert.SerializeObject(projs, Formatting.Indented));
         }
 
         /// <summary>

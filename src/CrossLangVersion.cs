@@ -166,9 +166,9 @@ namespace CrossLangDevStudio
             Patch = data[offset + 2];
             // Reverses CopyTo. The low two bits hold the stage and the remaining bits hold the
             // build.
-            UInt16 BldAndFS = (UInt16)((data[offset + 3] << 8) | data[offset + 4]);
-            Build = (UInt16)(BldAndFS >> 2);
-            Stage = (CrossLangVersionStage)(BldAndFS & 0b11);
+            UInt16 buildAndStage = (UInt16)((data[offset + 3] << 8) | data[offset + 4]);
+            Build = (UInt16)(buildAndStage >> 2);
+            Stage = (CrossLangVersionStage)(buildAndStage & 0b11);
         }
         #endregion
 

@@ -186,12 +186,12 @@ public partial class MainWindowViewModel : ViewModelBase
     /// place. Once the folder is taken the timer is stopped, so autosave cannot write under the old
     /// proj_id while the slot for the new project is being found.
     /// </summary>
-    internal void LoadProject(string obj) {
-        if (!File.Exists(Path.Combine(obj, "cross.json")))
+    internal void LoadProject(string path) {
+        if (!File.Exists(Path.Combine(path, "cross.json")))
             return;
         timer.Stop();
-        CrossLangShell.EnsureRecent(obj);
-        CurrentProject = Path.GetFullPath(obj).TrimEnd(Path.DirectorySeparatorChar);
+        CrossLangShell.EnsureRecent(path);
+        CurrentProject = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
         // Not awaited. The tree refresh goes ahead while the recovery prompt may still be open.
         InitRecoveryAsync();
         Refresh(CurrentProject);
@@ -209,11 +209,11 @@ public partial class MainWindowViewModel : ViewModelBase
     /// first, then subfolders, then files, recursively. Welcome tabs are removed once a project is
     /// open.
     /// </summary>
-    private void Refresh(string obj) {
-        void Itterate(ObservableCollection<ProjectFileNode> nodes, string dir) {
+    private void Refresh(string path) {
+        void Iterate(ObservableCollection<ProjectFileNode> nodes, string dir) {
             foreach (var item in Directory.EnumerateDirectories(dir)) {
                 ObservableCollection<ProjectFileNode> nodes2 = new ObservableCollection<ProjectFileNode>();
-                Itterate(nodes2, item);
+                Iterate(nodes2, item);
                 nodes.Add(new ProjectFileNode(Path.GetFileName(item), nodes2));
             }
             foreach (var item in Directory.EnumerateFiles(dir)) {
@@ -235,9 +235,9 @@ public partial class MainWindowViewModel : ViewModelBase
                  new ProjectFileNode("Project Dependencies (folders)", () => OpenProjectDependencies())
              })
         };
-        Itterate(nodes, obj);
+        Iterate(nodes, path);
         ProjectFiles.Clear();
-        ProjectFiles.Add(new ProjectFileNode(Path.GetFileName(obj), nodes));
+        ProjectFiles.Add(new ProjectFileNode(Path.GetFileName(path), nodes));
     }
 
     /// <summary>
@@ -246,23 +246,23 @@ public partial class MainWindowViewModel : ViewModelBase
     /// past the highest seen is taken; with folders 0 and 3 that gives 4.
     /// </summary>
     private async Task InitRecoveryAsync() {
-        int maxTab = 0;
+        int nextId = 0;
         var recoveryDir = Path.Combine(CrossLangShell.CrossLangConfigDirectory, "DevStudio", "Recovery");
         // Nothing else creates the folder before the first SaveRecovery, which needs the slot set
         // here.
         Directory.CreateDirectory(recoveryDir);
         foreach (var dir in Directory.EnumerateDirectories(recoveryDir)) {
             // "_tmp" folders fail to parse and are ignored.
-            if (int.TryParse(Path.GetFileName(dir), out var tab)) {
-                if (tab >= maxTab)
-                    maxTab = tab + 1;
+            if (int.TryParse(Path.GetFileName(dir), out var id)) {
+                if (id >= nextId)
+                    nextId = id + 1;
                 var configFile = dir + ".json";
                 if (File.Exists(configFile)) {
                     var cfg = JsonConvert.DeserializeObject<RecoveryConfig>(File.ReadAllText(configFile));
                     // This compares exact strings, which is why LoadProject makes the path full
                     // and trims trailing separators before it gets here.
                     if (cfg != null && cfg.ProjectDirectory == CurrentProject) {
-                        proj_id = tab;
+                        proj_id = id;
                         if (cfg.HasRecovery) {
                             var msgbox = MessageBoxManager.GetMessageBoxStandard("Autorecovery", $"Found a autorecovery from {cfg.Date} do you want to load it?", MsBox.Avalonia.Enums.ButtonEnum.YesNo, MsBox.Avalonia.Enums.Icon.Question, windowStartupLocation: WindowStartupLocation.CenterScreen);
                             var window = await WeakReferenceMessenger.Default.Send<GetWindowMessage>();
@@ -290,7 +290,7 @@ public partial class MainWindowViewModel : ViewModelBase
                 }
             }
         }
-        this.proj_id = maxTab;
+        this.proj_id = nextId;
         timer.Start();
     }
 

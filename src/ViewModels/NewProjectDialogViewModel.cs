@@ -90,15 +90,15 @@ namespace CrossLangDevStudio.ViewModels
         [RelayCommand]
         public async Task BrowseAsync()
         {
-            var TopLevel = await WeakReferenceMessenger.Default.Send<GetWindowMessage>();
-            var files = await TopLevel.StorageProvider.OpenFolderPickerAsync(new Avalonia.Platform.Storage.FolderPickerOpenOptions()
+            var topLevel = await WeakReferenceMessenger.Default.Send<GetWindowMessage>();
+            var folders = await topLevel.StorageProvider.OpenFolderPickerAsync(new Avalonia.Platform.Storage.FolderPickerOpenOptions()
             { Title = "Pick Project Parent Folder"});
-            if (files.Count > 0)
+            if (folders.Count > 0)
             {
-                string? file = files[0].TryGetLocalPath();
-                if(!string.IsNullOrWhiteSpace(file))
+                string? folder = folders[0].TryGetLocalPath();
+                if(!string.IsNullOrWhiteSpace(folder))
                 {
-                    ParentDirectory = file;
+                    ParentDirectory = folder;
                 }
             }
         }

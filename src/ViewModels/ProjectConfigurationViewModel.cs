@@ -107,7 +107,7 @@ public partial class ProjectConfigurationViewModel : ViewModelBase, ISavable
         _name = cfg?.Name ?? "";
         _version = cfg?.Version.ToString() ?? "1.0.0.0-dev";
         _icon = cfg?.Icon ?? "";
-        _repository = cfg?.Info?.Repoository ?? "";
+        _repository = cfg?.Info?.Repository ?? "";
         _homepage = cfg?.Info?.HomePage ?? "";
         _maintainer = cfg?.Info?.Maintainer ?? "";
         _license = cfg?.Info?.License ?? "";
@@ -146,7 +146,7 @@ public partial class ProjectConfigurationViewModel : ViewModelBase, ISavable
         cfg.Info.HomePage = string.IsNullOrWhiteSpace(Homepage) ? null : Homepage;
         cfg.Info.License = string.IsNullOrWhiteSpace(License) ? null : License;
         cfg.Info.Maintainer = string.IsNullOrWhiteSpace(Maintainer) ? null : Maintainer;
-        cfg.Info.Repoository = string.IsNullOrWhiteSpace(Repository) ? null : Repository;
+        cfg.Info.Repository = string.IsNullOrWhiteSpace(Repository) ? null : Repository;
         cfg.Info.ShortName = string.IsNullOrWhiteSpace(ShortName) ? null : ShortName;
         cfg.Info.ShortNamePretty = string.IsNullOrWhiteSpace(ShortNamePretty) ? null : ShortNamePretty;
         // Type must be a valid index into ProjectTypes; an out-of-range value throws here and

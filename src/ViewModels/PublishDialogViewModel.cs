@@ -30,16 +30,16 @@ public partial class PublishDialogViewModel : ViewModelBase
     private string _output = "";
     [ObservableProperty]
     private string _outputLabel = "Directory To Publish To (Optional)";
-    private int _ot;
+    private int _outputType;
     /// <summary>
     /// 0 is a folder, 1 zip, 2 tar, 3 tar.gz, 4 tar.bz2; other values keep the previous label.
     /// </summary>
     public int OutputType
     {
-        get => _ot;
+        get => _outputType;
         set
         {
-            _ot = value;
+            _outputType = value;
             switch (value)
             {
                 case 0:
