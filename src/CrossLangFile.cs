@@ -143,8 +143,7 @@ namespace CrossLangDevStudio
                     case "RESO":
                         // Every RESO chunk adds one resource, and the icon index refers to this
                         // order.
-                        byte[] res = this.readBytes(strm, chunkSize);
-                        this.Resources.Add(res);
+                        this.Resources.Add(this.readBytes(strm, chunkSize));
                         break;
                     case "STRS":
                         // The table is not cleared, so a second STRS chunk appends its strings
@@ -196,8 +195,8 @@ namespace CrossLangDevStudio
                                 if (flags == -1)
                                     throw new EndOfStreamException("Could not read flags byte");
 
-                                bool isAbstract = ((byte)flags & 8) != 0;
-                                bool isFunc = ((byte)flags & 4) == 0;
+                                bool isAbstract = (flags & 8) != 0;
+                                bool isFunc = (flags & 4) == 0;
                                 CrossLangClassEntryModifier modifier = (CrossLangClassEntryModifier)(flags & 3);
 
                                 string entDoc = this.readString(strm, header);
@@ -211,10 +210,8 @@ namespace CrossLangDevStudio
                                 entryList.Add(new CrossLangClassEntry(isAbstract, isFunc,
                                     modifier, entDoc, entName, args, id));
                             }
-                            CrossLangClassEntry[] entries = entryList.ToArray();
-
                             this.Classes.Add(new CrossLangClass(doc, pts, nm,
-                                ipts, inhNm, entries));
+                                ipts, inhNm, entryList.ToArray()));
                         }
                         break;
                     default:

@@ -194,7 +194,7 @@ namespace CrossLangDevStudio
         /// <summary>
         /// Order as an integer
         /// </summary>
-        public readonly UInt64 AsInteger => (ulong)Major << (32) | (ulong)Minor << (24) | (ulong)Patch << (16) | BuildAndStage;
+        public readonly UInt64 AsInteger => (ulong)Major << 32 | (ulong)Minor << 24 | (ulong)Patch << 16 | BuildAndStage;
         #endregion
 
         /// <summary>

@@ -66,7 +66,7 @@ public class ProjectPackageManager(string path) : IPackageManager
             {
                 // Break is required: going on after Remove would change the list mid-enumeration
                 // and throw.
-                _ = cfg.Dependencies.Remove(v);
+                cfg.Dependencies.Remove(v);
                 break;
             }
         }

@@ -208,9 +208,7 @@ public class CRVMViewerViewModel : ViewModelBase
                 // Fields get empty args to match the empty RightParen.
                 string args = isFunction ? String.Join(", ", ent.Arguments) : "";
 
-                var entry = new Class.ClassEntry(docsEnt, ent.Name, modifiers, isFunction, args);
-
-                entries.Add(entry);
+                entries.Add(new Class.ClassEntry(docsEnt, ent.Name, modifiers, isFunction, args));
             }
 
             Classes.Add(new Class(docs, cls.Name, cls.Inherit, entries));

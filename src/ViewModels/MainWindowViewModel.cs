@@ -173,8 +173,7 @@ public partial class MainWindowViewModel : ViewModelBase
     private object AddItem() { 
         TabItemViewModel result = new TabItemViewModel() { Header = "New Tab" };
         if (Directory.Exists(CurrentProject)) {
-            var new_tab = new NewTabViewModel(this, result);
-            result.Body = new_tab;
+            result.Body = new NewTabViewModel(this, result);
         }
         return result;
     }
@@ -457,8 +456,7 @@ public partial class MainWindowViewModel : ViewModelBase
             }
             var tab = new TabItemViewModel();
             tab.Header = "Project Configuration";
-            var pc = new ProjectConfigurationViewModel(fileName, tab);
-            tab.Body = pc;
+            tab.Body = new ProjectConfigurationViewModel(fileName, tab);
             AddTab(tab);
         }
     }

@@ -51,7 +51,7 @@ namespace CrossLangDevStudio.ViewModels
             get => _template;
             set
             {
-                    _ = SetProperty(ref _template, value);
+                    SetProperty(ref _template, value);
                     if(value != null)
                     {
                         SelectProjectType(value.Name);

@@ -99,7 +99,7 @@ namespace CrossLangDevStudio.ViewModels
                                             {
                                                 // Fraction in the range 0 to 1, not a percentage:
                                                 // 512 of 2048 bytes gives 0.25.
-                                                Progress = (decimal)offset / (decimal)length;
+                                                Progress = (decimal)offset / length;
                                             }
                                         } while (0 != read);
                                     }

@@ -88,7 +88,7 @@ public partial class PackageManagerViewModel : ViewModelBase
                 // icon has loaded. A row whose icon fails to load or decode is listed without one.
                 try
                 {
-                    var icon = await Main.Client.GetByteArrayAsync($"{server}/api/v1/package_icon.png?name={HttpUtility.UrlEncode(item.Name)}&version={item.Version.ToString()}");
+                    var icon = await Main.Client.GetByteArrayAsync($"{server}/api/v1/package_icon.png?name={HttpUtility.UrlEncode(item.Name)}&version={item.Version}");
                     using var mem = new MemoryStream(icon, false);
                     // The icon is decoded straight to a height of 64, so a large image is never
                     // kept at full size.
