@@ -10,7 +10,8 @@ namespace CrossLangDevStudio
         public bool IsAbstract => _IsAbstract;
 
         /// <summary>
-        /// True when bit 4 of the flags byte is clear, so a set bit marks a non-function member.
+        /// True when the 0x04 bit of the flags byte is clear, so a set bit marks a non-function
+        /// member.
         /// </summary>
         private bool _IsFunction;
         public bool IsFunction => _IsFunction;

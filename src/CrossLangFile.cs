@@ -189,8 +189,8 @@ namespace CrossLangDevStudio
                             List<CrossLangClassEntry> entryList = new List<CrossLangClassEntry>();
                             for (uint k = 0; k < ents; k++)
                             {
-                                // Flags byte layout: bit 8 marks abstract, bit 4 clear marks a
-                                // function, and the low two bits hold the modifier.
+                                // Flags byte layout: the 0x08 bit marks abstract, a clear 0x04 bit
+                                // marks a function, and the low two bits hold the modifier.
                                 int flags = strm.ReadByte();
                                 if (flags == -1)
                                     throw new EndOfStreamException("Could not read flags byte");

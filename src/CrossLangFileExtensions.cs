@@ -22,7 +22,6 @@ namespace CrossLangDevStudio
 
             do
             {
-                // A negative byte count also makes this loop exit on its first pass.
                 int read = strm.Read(skipData, 0, (int)Math.Min(bytes, skipData.Length));
                 if (read == 0)
                     return;
